@@ -1986,7 +1986,7 @@ namespace plugins
                 if (listaNFSE != null && listaNFSE.Count > 0)
                 {
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" +
-                            "<ListaNfse>" + MontaCompNfse(xmlRetorno, envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item) + "</ListaNfse>" +
+                            "<ListaNfse>" + MontaListaCompNfse(xmlRetorno, envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item) + "</ListaNfse>" +
                             "</ConsultarNfseFaixaResposta>";
                 }
                 else
@@ -2141,7 +2141,7 @@ namespace plugins
                 var listaNFSE = doc.GetElementsByTagName("CompNfse", "*");
                 if (listaNFSE != null && listaNFSE.Count > 0)
                 {
-                    var montaCompNfse = MontaCompNfse(xmlRetorno, envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item);
+                    var montaCompNfse = MontaListaCompNfse(xmlRetorno, envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item);
 
                     // Envelope a resposta para que fique de acordo com o que Beltaro espera receber
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" +

@@ -27,11 +27,36 @@ namespace tests
             prefeitura.Inicia();
             url = "http://127.0.0.1:" + porta + "/";
             File.Delete("complementos.txt");
+            File.Delete("lotes\\" + CNPJ + ".1");
         }
 
         public void Dispose()
         {
             prefeitura.Para();
+        }
+
+        /// <summary>
+        /// Envio de exemplo/envios, lido como o exemplo lê
+        /// </summary>
+        protected static T Le<T>(string arquivo)
+        {
+            using (var leitor = File.OpenRead(Path.Combine("envios", arquivo)))
+                return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(leitor);
+        }
+
+        protected static nfsetipos.BeltaroEnviarLoteRpsEnvio Lote()
+        {
+            return Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml");
+        }
+
+        /// <summary>
+        /// Envia o lote e devolve a resposta
+        /// </summary>
+        protected XmlDocument Envia(nfsetipos.BeltaroEnviarLoteRpsEnvio lote)
+        {
+            string resposta = null;
+            plugin.BeltaroEnviarLoteRps(lote, url, null, ref resposta);
+            return Xml(resposta);
         }
 
         protected static nfsetipos.tcIdentificacaoPrestador Prestador()
