@@ -88,7 +88,7 @@ namespace plugins
             }
             catch (Exception e)
             {
-                resposta = RespostaErro("EnviarLoteRpsResposta", e.Message, "Verficiar Log do integrador para identificar erro.");
+                resposta = RespostaErro("EnviarLoteRpsResposta", e.Message, "Verificar Log do integrador para identificar erro.");
             }
             nfsecomum.Log.WriteLine("RESPOSTA convertida\n" + resposta);
         }
