@@ -228,6 +228,7 @@ namespace plugins
                             nodeData = docResp.GetElementsByTagName("DataEmissao", "*");
                             nodeVerifica = docResp.GetElementsByTagName("CodigoVerificacao", "*");
                             nodeIdentifica = docResp.GetElementsByTagName("IdentificacaoRps", "*");
+                            nodeDtRps = docResp.GetElementsByTagName("DataEmissaoRps", "*");
                             nodeInfDPS = docResp.GetElementsByTagName("InfDeclaracaoPrestacaoServico");
 
                             // identifica pelo rps
@@ -278,10 +279,10 @@ namespace plugins
                                 var nodeMensagemNfse = doc_erro.GetElementsByTagName("Mensagem", "*");
                                 var nodeCorrecaoNfse = doc_erro.GetElementsByTagName("Correcao", "*");
                                 resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>1</Situacao>" +
-                                        "<ListaMensagemRetorno><MensagemRetorno><Codigo>" + nodeCodigoNfse[0].InnerText +
+                                        "<ListaMensagemRetorno><MensagemRetorno><Codigo>" + nodeCodigoNfse[0].InnerXml +
                                         "</Codigo>" +
-                                        "<Mensagem>" + nodeMensagemNfse[0].InnerText + "</Mensagem>" +
-                                        "<Correcao>" + nodeCorrecaoNfse[0].InnerText + "</Correcao>" +
+                                        "<Mensagem>" + nodeMensagemNfse[0].InnerXml + "</Mensagem>" +
+                                        "<Correcao>" + nodeCorrecaoNfse[0].InnerXml + "</Correcao>" +
                                         "</MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                             }
                         }
@@ -448,8 +449,8 @@ namespace plugins
                 var serieRPS = envio.Ambiente == "p" ? declaracaoOrig.Rps.IdentificacaoRps.Serie : SERIE_HOMOLOG;
 
                 declaracao.Id = "DPS" + (cLocPrestacao +                                                       // codigo do municipio
-                                         "2" + 
-                                         lote.ListaRps[i].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item +  // cnpj ou cpf - depende da pessoa
+                                         (lote.ListaRps[i].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item.Length > 11 ? "2" : "1") + 
+                                         lote.ListaRps[i].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item.PadLeft(14, '0') +  // cnpj ou cpf - depende da pessoa
                                          (serieRPS.PadLeft(5, '0')) +                   // serie com 5 digitos
                                          lote.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero.PadLeft(15, '0')); // numero com 15 digitos
 
@@ -657,8 +658,8 @@ namespace plugins
 
                 result.end = endereco;
             }
-            result.fone = orig.Contato.Telefone;
-            result.email = orig.Contato.Email;
+            result.fone = orig.Contato?.Telefone;
+            result.email = orig.Contato?.Email;
 
             return result;
         }
@@ -1483,7 +1484,7 @@ namespace plugins
                     tpEmit = TSEmitenteDPS.Item1,
 
                     dhEmi = declaracaoOrig.Rps.DataEmissao
-                        .ToString("yyyy-MM-ddTHH:mm:ss"),
+                        .ToString("yyyy-MM-ddTHH:mm:ss") + DateTime.Now.ToString("zzz"),
 
                     dCompet = declaracaoOrig.Competencia
                         .ToString("yyyy-MM-dd"),
@@ -1504,7 +1505,8 @@ namespace plugins
 
                     IBSCBS = MapearIbsCbs(declaracaoOrig),
 
-                    Id = "DPS" + declaracaoOrig.Rps.IdentificacaoRps.Numero,
+                    Id = "DPS" + declaracaoOrig.Servico.CodigoMunicipio.ToString() + (lote.CpfCnpj.Item.Length > 11 ? "2" : "1") + lote.CpfCnpj.Item.PadLeft(14, '0') +
+                         declaracaoOrig.Rps.IdentificacaoRps.Serie.PadLeft(5, '0') + declaracaoOrig.Rps.IdentificacaoRps.Numero.PadLeft(15, '0'),
                 }
             };
 
@@ -1938,11 +1940,11 @@ namespace plugins
                     {
                         // Preenche lista de erros
                         listaErrosBeltaro +=    "<MensagemRetorno>" +
-                                            "<Codigo>"      + nodeErro.ChildNodes.Item(0).InnerText +
+                                            "<Codigo>"      + nodeErro.ChildNodes.Item(0).InnerXml +
                                             "</Codigo>" +
-                                            "<Mensagem>"    + nodeErro.ChildNodes.Item(1).InnerText + 
+                                            "<Mensagem>"    + nodeErro.ChildNodes.Item(1).InnerXml + 
                                             "</Mensagem>" +
-                                            "<Correcao>"    + nodeErro.ChildNodes.Item(2).InnerText +  
+                                            "<Correcao>"    + nodeErro.ChildNodes.Item(2).InnerXml +  
                                             "</Correcao>" +
                                             "</MensagemRetorno>";
                     }
@@ -1998,9 +2000,9 @@ namespace plugins
                     {
                         // Preenche lista de erros
                         listaErrosBeltaro += "<MensagemRetorno>" +
-                                            "<Codigo>" + nodeErro.ChildNodes.Item(0).InnerText + "</Codigo>" +
-                                            "<Mensagem>" + nodeErro.ChildNodes.Item(1).InnerText + "</Mensagem>" +
-                                            "<Correcao>" + nodeErro.ChildNodes.Item(2).InnerText + "</Correcao>" +
+                                            "<Codigo>" + nodeErro.ChildNodes.Item(0).InnerXml + "</Codigo>" +
+                                            "<Mensagem>" + nodeErro.ChildNodes.Item(1).InnerXml + "</Mensagem>" +
+                                            "<Correcao>" + nodeErro.ChildNodes.Item(2).InnerXml + "</Correcao>" +
                                             "</MensagemRetorno>";
                     }
 
@@ -2159,9 +2161,9 @@ namespace plugins
                     foreach (XmlNode nodeErro in listaErros)
                     {
                         // Preenche lista de erros
-                        string codigo =             nodeErro["Codigo"]      != null ? nodeErro["Codigo"].InnerText   : "";
-                        string mensagem =           nodeErro["Mensagem"]    != null ? nodeErro["Mensagem"].InnerText : "";
-                        string correcao =           nodeErro["Correcao"]    != null ? nodeErro["Correcao"].InnerText : "";
+                        string codigo =             nodeErro["Codigo"]      != null ? nodeErro["Codigo"].InnerXml   : "";
+                        string mensagem =           nodeErro["Mensagem"]    != null ? nodeErro["Mensagem"].InnerXml : "";
+                        string correcao =           nodeErro["Correcao"]    != null ? nodeErro["Correcao"].InnerXml : "";
 
                         listaErrosBeltaro += "<MensagemRetorno><Codigo>" + codigo + "</Codigo>" +
                                             "<Mensagem>" + mensagem + "</Mensagem>" +

@@ -78,9 +78,9 @@ namespace plugins
                     foreach (XmlNode nodeErro in doc.GetElementsByTagName("MensagemRetorno", "*"))
                     {
                         listaErrosBeltaro += "<MensagemRetorno>" +
-                                            "<Codigo>" + nodeErro.ChildNodes.Item(0).InnerText + "</Codigo>" +
-                                            "<Mensagem>" + nodeErro.ChildNodes.Item(1).InnerText + "</Mensagem>" +
-                                            "<Correcao>" + nodeErro.ChildNodes.Item(2).InnerText + "</Correcao>" +
+                                            "<Codigo>" + nodeErro.ChildNodes.Item(0).InnerXml + "</Codigo>" +
+                                            "<Mensagem>" + nodeErro.ChildNodes.Item(1).InnerXml + "</Mensagem>" +
+                                            "<Correcao>" + nodeErro.ChildNodes.Item(2).InnerXml + "</Correcao>" +
                                             "</MensagemRetorno>";
                     }
                     resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + listaErrosBeltaro + "</ListaMensagemRetorno></EnviarLoteRpsResposta>";

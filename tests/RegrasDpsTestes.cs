@@ -108,6 +108,31 @@ namespace tests
         }
 
         [Theory]
+        [InlineData("nao")]
+        [InlineData("sim")]
+        public void PrestadorPorCpf_IdDaDpsComTipoCpfEDocumentoCom14DigitosEDhEmiComFuso(string gerarNFSe)
+        {
+            File.WriteAllText("complementos.txt", "12345678909;gerarNFSe;" + gerarNFSe + "\n");
+            lote.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item = "12345678909";
+            Rps.Prestador.CpfCnpj.Item = "12345678909";
+            Envia(lote);
+
+            var infDps = Xml(prefeitura.Notas[0].Dps).GetElementsByTagName("infDPS", "*")[0];
+            Assert.Equal("DPS3550308" + "1" + "00012345678909" + "00001" + "000000000000001", infDps.Attributes["Id"].Value);
+            Assert.Matches(@"^2026-12-14T10:01:00[+-]\d\d:\d\d$", Dps("dhEmi"));
+        }
+
+        [Fact]
+        public void TomadorSemContato_EmiteSemFoneEEmail()
+        {
+            Rps.Tomador.Contato = null;
+
+            Assert.Equal("1", Texto(Envia(lote), "Protocolo"));
+            Assert.Equal(2, prefeitura.Notas.Count);
+            Assert.Null(Dps("email"));
+        }
+
+        [Theory]
         [InlineData("tomador", "Tomador é obrigatório no DPS")]
         [InlineData("nbs", "Código NBS (cNBS) é obrigatório")]
         [InlineData("ibscbs", "Informações de IBS/CBS são obrigatórias no RTC.")]
