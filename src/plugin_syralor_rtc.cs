@@ -216,8 +216,7 @@ namespace plugins
                         };
 
                         // faz a consulta da nfse pela faixa
-                        var envioConsulta = envio_consulta;
-                        BeltaroConsultarNfse(envioConsulta, url, certificado, ref resposta);
+                        BeltaroConsultarNfse(envio_consulta, url, certificado, ref resposta);
 
                         // Fazendo o processamento do retorno
                         try
@@ -343,10 +342,9 @@ namespace plugins
                         throw new Exception("Resposta DPS não encontrada no SOAP");
                     }
 
-                    string xmlXml = node.OuterXml;
-                    repostaOri = xmlXml;
+                    repostaOri = node.OuterXml;
 
-                    nfsecomum.Log.WriteLine("XML LIMPO:\n" + xmlXml);
+                    nfsecomum.Log.WriteLine("XML LIMPO:\n" + repostaOri);
                 }
                 catch (Exception e)
                 {
@@ -427,9 +425,7 @@ namespace plugins
             portalLote.ListaDps = new SyraLor_xsd_v01_01.TCDPS[lote.QuantidadeRps]; // tag <ListaDPS> equivalente a tag <ListaRps>
 
             // gera um formato de fuso '-03:00'
-            var dt = DateTime.Now;
-            string fuso = "zzz";
-            fuso = dt.ToString(fuso);
+            string fuso = DateTime.Now.ToString("zzz");
 
             // Percorre todo o array de ListaRps
             for (int i = 0; i < lote.QuantidadeRps; i++)
@@ -441,8 +437,7 @@ namespace plugins
                 var dpsnacional = new SyraLor_xsd_v01_01.TCDPS();
                 dpsnacional.versao = "1.01";
                 dpsnacional.infDPS = new SyraLor_xsd_v01_01.TCInfDPS();
-                var tcDpsNacional = dpsnacional;
-                var declaracao = tcDpsNacional.infDPS;
+                var declaracao = dpsnacional.infDPS;
 
                 var cLocPrestacao = envio.Ambiente == "p" ? envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio.ToString() : LOCAL_HOMOLOG;
 
@@ -544,7 +539,7 @@ namespace plugins
                 declaracao.prest.regTrib = regTrib;
 
                 // Adiciona declaração retornada na lista de DPS
-                portalLote.ListaDps[i] = tcDpsNacional;
+                portalLote.ListaDps[i] = dpsnacional;
 
                 // informações de substituição
                 if (declaracaoOrig.Rps.RpsSubstituido != null)
@@ -1132,9 +1127,7 @@ namespace plugins
             //
             // indFinal
             //
-            var indFin = origem.indFinal ;
-
-            result.indFinal = (TSRTCIndFinal)Enum.Parse(typeof(TSRTCIndFinal), "Item" + indFin);
+            result.indFinal = (TSRTCIndFinal)Enum.Parse(typeof(TSRTCIndFinal), "Item" + origem.indFinal);
 
             //
             // cIndOp
@@ -1253,7 +1246,7 @@ namespace plugins
                 if (origem.dest.end.ItemElementName ==
                     nfsetipos.tcEndChoice.enderExt)
                 {
-                    var ext = (nfsetipos.tcEndExt)(object)origem.dest.end.Item;
+                    var ext = (nfsetipos.tcEndExt)origem.dest.end.Item;
 
                     result.end.Item = new TCEnderExt
                     {
@@ -1265,7 +1258,7 @@ namespace plugins
                 }
                 else
                 {
-                    var nac = (nfsetipos.tcEndNac)(object)origem.dest.end.Item;
+                    var nac = (nfsetipos.tcEndNac)origem.dest.end.Item;
 
                     result.end.Item = new TCEnderNac
                     {
@@ -1322,7 +1315,7 @@ namespace plugins
                     if (doc.ItemElementName == nfsetipos.tcDocumentosChoiceType.nDFeNac)
                     {
                         var dfe =
-                            (nfsetipos.tcDFeNacional)(object)doc.Item;
+                            (nfsetipos.tcDFeNacional)doc.Item;
 
                         item.Item = new TCRTCListaDocDFe
                         {
@@ -1342,7 +1335,7 @@ namespace plugins
                     else if (doc.ItemElementName == nfsetipos.tcDocumentosChoiceType.nDocFiscalOutro)
                     {
                         var outro =
-                            (nfsetipos.tcDocFiscalOutro)(object)doc.Item;
+                            (nfsetipos.tcDocFiscalOutro)doc.Item;
 
                         item.Item = new TCRTCListaDocFiscalOutro
                         {
@@ -1354,7 +1347,7 @@ namespace plugins
                     else
                     {
                         var outro2 =
-                            (nfsetipos.tcDocOutro)(object)doc.Item;
+                            (nfsetipos.tcDocOutro)doc.Item;
 
                         item.Item = new TCRTCListaDocOutro
                         {
@@ -1877,9 +1870,7 @@ namespace plugins
             nfTipo              = "1";
 
             string nfDtEmissao  = nodeDtEmissao[0].InnerText;
-            string nfNumeroNFSe = "";
-
-            nfNumeroNFSe = Funcoes.FunGenericas.VerificaNumeroNfseParam(cnpj,nodeNumero[0].InnerText);
+            string nfNumeroNFSe = Funcoes.FunGenericas.VerificaNumeroNfseParam(cnpj,nodeNumero[0].InnerText);
             
             // RTC deve ser sempre normal
             string nfxRegime    = "2";
@@ -2007,10 +1998,8 @@ namespace plugins
                     }
 
                     // Envelope a resposta para que fique de acordo com o que Beltaro espera receber
-                    string respostaFinal = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>"
+                    resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>"
                                 + listaErrosBeltaro + "</ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
-
-                    resposta = respostaFinal;
                 }
             }
             catch
@@ -2239,7 +2228,6 @@ namespace plugins
         public static bool ValidaCampotpRetPisCofins(nfsetipos.BeltaroEnviarLoteRpsEnvio envio, ref string resposta)
         {
             nfsetipos.EnviarLoteRpsEnvio nfseEnvio = envio.EnviarLoteRpsEnvio;
-            nfsetipos.tcInfRps rps = nfseEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps;
             nfsetipos.tcInfDeclaracaoPrestacaoServico declaracaoOrig = nfseEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico;
 
             // Retorna mensagem de erro caso o campo tpRetPisCofins não seja informado
