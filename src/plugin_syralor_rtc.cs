@@ -312,10 +312,10 @@ namespace plugins
 
                 // converte para string para enviar em operação na prefeitura
                 var serializerLoteDPS = new XmlSerializer(typeof(ConsultarLoteDpsEnvio));
-                using (var stringWriter = new MemoryStream())
+                using (var memoryStream = new MemoryStream())
                 {
-                    serializerLoteDPS.Serialize(stringWriter, envio_consultaLoteDPS);
-                    xmlEnvio = Encoding.UTF8.GetString(stringWriter.ToArray());
+                    serializerLoteDPS.Serialize(memoryStream, envio_consultaLoteDPS);
+                    xmlEnvio = Encoding.UTF8.GetString(memoryStream.ToArray());
                 }
 
                 // remove xsi
@@ -408,15 +408,15 @@ namespace plugins
 
             // Carrega informações do prestador
             portalLote.Prestador = new tcIdentificacaoPessoaEmpresaComIM();
-            string prestCnpj = lote.CpfCnpj.Item;
-            if (prestCnpj.Length > 11) // Caso seja CNPJ
+            string cpfCnpjPrest = lote.CpfCnpj.Item;
+            if (cpfCnpjPrest.Length > 11) // Caso seja CNPJ
             {
-                portalLote.Prestador.Item = prestCnpj;
+                portalLote.Prestador.Item = cpfCnpjPrest;
                 portalLote.Prestador.ItemElementName = SyraLor_xsd_v01_01.ItemChoiceType14.CNPJ;
             }
             else // Caso contrário, será CPF
             {
-                portalLote.Prestador.Item = prestCnpj;
+                portalLote.Prestador.Item = cpfCnpjPrest;
                 portalLote.Prestador.ItemElementName = SyraLor_xsd_v01_01.ItemChoiceType14.CPF;
             }
             portalLote.Prestador.IM = lote.InscricaoMunicipal;
@@ -459,7 +459,6 @@ namespace plugins
                 declaracao.dCompet = declaracaoOrig.Competencia.ToString("yyyy-MM-dd");
 
                 // Informações do prestador
-                string cpfCnpjPrest = prestCnpj;
                 string nuncaEnviarInscProv = Funcoes.FunGenericas.BuscaComplementosConfigurador(cpfCnpjPrest, "naoEnviarInscricaoMunicipalPrestador");
                 string inscricaoMunicipalPrestador = envio.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
                 declaracao.prest = new TCInfoPrestador
@@ -1346,13 +1345,13 @@ namespace plugins
                     }
                     else
                     {
-                        var outro2 =
+                        var docOutro =
                             (nfsetipos.tcDocOutro)doc.Item;
 
                         item.Item = new TCRTCListaDocOutro
                         {
-                            nDoc = outro2.nDoc,
-                            xDoc = outro2.xDoc
+                            nDoc = docOutro.nDoc,
+                            xDoc = docOutro.xDoc
                         };
                     }
 

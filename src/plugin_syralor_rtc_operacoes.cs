@@ -176,10 +176,10 @@ namespace plugins
         {
             string xmlEnvio;
             var serializer = new XmlSerializer(envio.GetType());
-            using (var stringWriter = new MemoryStream())
+            using (var memoryStream = new MemoryStream())
             {
-                serializer.Serialize(stringWriter, envio);
-                xmlEnvio = Encoding.UTF8.GetString(stringWriter.ToArray());
+                serializer.Serialize(memoryStream, envio);
+                xmlEnvio = Encoding.UTF8.GetString(memoryStream.ToArray());
             }
 
             // remove xsi
