@@ -1858,7 +1858,6 @@ namespace plugins
             var nodeNumero =        xmlNfse.GetElementsByTagName("Numero", "*");
             var nodeVerifica =      xmlNfse.GetElementsByTagName("CodigoVerificacao", "*");
             var nodeIdentifica =    xmlNfse.GetElementsByTagName("IdentificacaoRps");
-            var nodeDecl =          xmlNfse.GetElementsByTagName("DeclaracaoPrestacaoServico");
 
             var nodeDtEmissao =     xmlNfse.GetElementsByTagName("DataEmissao");
             var nodeOptSimpNac =    xmlNfse.GetElementsByTagName("OptanteSimplesNacional", "*");
